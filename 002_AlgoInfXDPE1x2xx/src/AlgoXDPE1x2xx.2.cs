@@ -8,7 +8,7 @@ using ViperExceptions;
 using DataIO.Viper.DriverBase.Driver;
 using DataIO.Viper.DriverInterface.Driver;
 using DataIO.Logger;
-using AlgoI2CDesignXDPE;
+using AlgoI2cDesignInfXDPE;
 
 namespace AlgoInfXDPE1x2xx
 {
@@ -32,8 +32,8 @@ namespace AlgoInfXDPE1x2xx
         PARTIAL_SVIx_SECTION,
     };
     /// <summary>
-    /// Memory region for the one-time-programmable store. It registers Program, Read and Verify in
-    /// that order. Each operation shares the same API and parameter objects.
+    /// Memory region for the one-time-programmable store. It registers Program, Read, Verify and
+    /// BlankCheck in that order. Each operation shares the same API and parameter objects.
     /// </summary>
     public class AlgoXDPE1x2xxProgChip : MemoryRegionV4
     {
@@ -43,6 +43,7 @@ namespace AlgoInfXDPE1x2xx
             Operations.Add(new AlgoXDPE1x2xxWriteMemory(api, parameters, size));
             Operations.Add(new AlgoXDPE1x2xxReadMemory(api, parameters, size));
             Operations.Add(new AlgoXDPE1x2xxVerifyMemory(api, parameters, size));
+            Operations.Add(new AlgoXDPE1x2xxBlankCheckMemory(api, parameters));
         }
 
         [Serializable]

@@ -186,7 +186,7 @@ namespace AlgoInfXDPE1x2xx {
             var ops = new Queue<DriverOperation>();
             // A value of 0 adds a blank check before programming. Any other value programs
             // directly.
-            var jobProcessValue = Convert.ToInt32(JobProcessEnum);
+            var jobProcessValue = Convert.ToInt32(JobBceProcessEnum);
             #region PreRegionOperation
             System.Console.WriteLine(" ***  ConstructOperationQueue - {0}  *** ", type);
 

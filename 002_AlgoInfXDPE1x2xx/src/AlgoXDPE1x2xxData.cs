@@ -204,6 +204,7 @@ namespace AlgoInfXDPE1x2xx {
 
                 if (i < 3) checkSumWord2 <<= 4;
             }
+            checkSumOverall = checkSumWord1 + checkSumWord2;
             Logger.Info("Overall CS: 0x{0:X} ", checkSumOverall);
             return String.Format("{0:X8}", checkSumOverall);
         }

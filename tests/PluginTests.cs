@@ -1,0 +1,34 @@
+using System.Linq;
+using AlgoInfXDPE1x2xx;
+using AlgoPhy;
+using ViperExceptions;
+using Xunit;
+
+namespace Tests {
+    public class PluginTests {
+        [Fact]
+        public void InitPutsIdCheckRegionAndHandshakeInPlace() {
+            var api = new VhdlMB3_V03Api();
+            var algo = new AlgoXDPE1x2xx { FpgaApi = api };
+            // Init throws InvalidResponse when the MicroBlaze does not answer the handshake.
+            algo.Init();
+            Assert.IsType<AlgoXdpe1X2XxIdCheck>(Assert.Single(algo.PreRegionOperations));
+            Assert.Same(algo.ProgramMemory, Assert.Single(algo.MemoryRegions));
+            Assert.Equal(new[] { "Program", "Read", "Verify", "BlankCheck" }, algo.ProgramMemory.Operations.Select(o => o.Name));
+            // The interface setup ran after the handshake and left the status OK.
+            Assert.Equal(0u, api.MBReadMemory(0));
+        }
+
+        [Fact]
+        public void IdCheckPassesOnTheChipAndRejectsAnotherId() {
+            var api = new VhdlMB3_V03Api();
+            var algo = new AlgoXDPE1x2xx { FpgaApi = api };
+            algo.Init();
+            algo.PowerUp.Run();
+            algo.PreRegionOperations[0].Run();
+            api.ChipDeviceId = 0x9E02;
+            var error = Assert.Throws<ViperException>(() => algo.PreRegionOperations[0].Run());
+            Assert.Equal(ErrorCodes.UnexpectedDeviceID, error.ErrorCode);
+        }
+    }
+}
