@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using AlgoInfXDPE1x2xx;
+using ExampleHost;
 using Xunit;
 
 namespace Tests {
@@ -34,10 +35,7 @@ namespace Tests {
         [Fact]
         public void TranslatesSectionsWithChecksumTrailer() {
             Assert.True(_algo.DetectTranslatedImage(Sample).Item1);
-            var translated = Path.GetTempFileName();
-            using (var stream = new FileStream(translated, FileMode.Create))
-                _algo.TranslateImage(Sample, stream);
-            var image = File.ReadAllBytes(translated);
+            var image = Host.Translate(_algo, Sample);
             // Loop A, loop B and two partial PMBus sections; the trim section is left out.
             Assert.Equal(288 + 288 + 32 + 32 + 4, image.Length);
             Assert.Equal(new byte[] { 0x07, 0, 0, 0, 0x20, 0x01, 0x20, 0x01 }, image[..8]);

@@ -1,6 +1,7 @@
 using System.Linq;
 using AlgoInfXDPE1x2xx;
 using AlgoPhy;
+using ExampleHost;
 using ViperExceptions;
 using Xunit;
 
@@ -9,9 +10,8 @@ namespace Tests {
         [Fact]
         public void InitPutsIdCheckRegionAndHandshakeInPlace() {
             var api = new VhdlMB3_V03Api();
-            var algo = new AlgoXDPE1x2xx { FpgaApi = api };
             // Init throws InvalidResponse when the MicroBlaze does not answer the handshake.
-            algo.Init();
+            var algo = Host.Load(api);
             Assert.IsType<AlgoXdpe1X2XxIdCheck>(Assert.Single(algo.PreRegionOperations));
             Assert.Same(algo.ProgramMemory, Assert.Single(algo.MemoryRegions));
             Assert.Equal(new[] { "Program", "Read", "Verify", "BlankCheck" }, algo.ProgramMemory.Operations.Select(o => o.Name));
@@ -22,8 +22,7 @@ namespace Tests {
         [Fact]
         public void IdCheckPassesOnTheChipAndRejectsAnotherId() {
             var api = new VhdlMB3_V03Api();
-            var algo = new AlgoXDPE1x2xx { FpgaApi = api };
-            algo.Init();
+            var algo = Host.Load(api);
             algo.PowerUp.Run();
             algo.PreRegionOperations[0].Run();
             api.ChipDeviceId = 0x9E02;
