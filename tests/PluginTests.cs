@@ -17,6 +17,10 @@ namespace Tests {
             Assert.Equal(new[] { "Program", "Read", "Verify", "BlankCheck" }, algo.ProgramMemory.Operations.Select(o => o.Name));
             // The interface setup ran after the handshake and left the status OK.
             Assert.Equal(0u, api.MBReadMemory(0));
+            // The interface setup and the ID read report the OK status as success.
+            var design = algo.Xdpe1X2XxParameters.AlgoI2CDesignXdpe;
+            Assert.True(design.SetupInterface());
+            Assert.True(design.ReadId(out _, XDPE1x2xxRegisters.IC_DEVICE_ID));
         }
 
         [Fact]

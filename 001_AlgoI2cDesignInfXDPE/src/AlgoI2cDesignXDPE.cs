@@ -102,9 +102,9 @@ namespace AlgoI2cDesignInfXDPE {
             // MBWriteMemory takes the value first and the register offset second. Writing the
             // command word starts execution, so its parameters must always be written before it.
             _api.MBWriteMemory(MbCommands.INIT, MbRegister.MB_COMMAND_WORD);
-            // Returns true whenever the final word is nonzero, which includes a command that never
-            // cleared and any status code other than 0.
-            return WaitCommandExecution() != 0;
+            // Returns true only when the final word is the OK status 0; a command that never
+            // cleared or any other status code gives false.
+            return WaitCommandExecution() == 0;
         }
 
         public uint ReadBytes(uint address, uint length) {
@@ -156,9 +156,9 @@ namespace AlgoI2cDesignInfXDPE {
             _api.MBWriteMemory(MbCommands.READ_ID, MbRegister.MB_COMMAND_WORD);
             uint index = WaitCommandExecution();
             // The identity value comes back in MB_DATA_TWO and is read whatever the status was.
-            // The method returns true when that status is nonzero.
+            // The method returns true when that status is the OK status 0.
             chipValue = _api.MBReadMemory(MbRegister.MB_DATA_TWO);
-            return index != 0;
+            return index == 0;
         }
     }
 }

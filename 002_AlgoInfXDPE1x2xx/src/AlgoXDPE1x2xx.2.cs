@@ -109,13 +109,13 @@ namespace AlgoInfXDPE1x2xx
                         uint t = i;
                         while (t < slice.Length - sizeof(int))
                         {
-                            _header = slice.Data[t];
+                            byte nextHeader = slice.Data[t];
                             _type = slice.Data[t + 1];
                             _type1 = slice.Data[t + 2];
                             _type2 = slice.Data[t + 3];
                             blockLength = (uint)((slice.Data[t + 5] << 8) | (slice.Data[t + 4]));
-                            if (blockLength == 0 || !(_header== (byte)ConfigSections.PARTIAL_CONFIG_SECTION
-                                    || _header== (byte)ConfigSections.PARTIAL_PMBUS_SECTION ||_header == (byte)ConfigSections.PARTIAL_SVIx_SECTION))
+                            if (blockLength == 0 || !(nextHeader== (byte)ConfigSections.PARTIAL_CONFIG_SECTION
+                                    || nextHeader== (byte)ConfigSections.PARTIAL_PMBUS_SECTION ||nextHeader == (byte)ConfigSections.PARTIAL_SVIx_SECTION))
                                 break;
                             Array.Copy(slice.Data, t, data, crc32, blockLength);
                             i += blockLength;

@@ -35,14 +35,14 @@ namespace AlgoInfXDPE1x2xx {
             var result = false;
 
             PowerUp.Run();
+            try {
 
             #region load microblaze
 
             // load micro bytecode firmware for I2C
             MicroBlazeHandler.LoadByteCode(Xdpe1X2XxParameters.AlgoI2CDesignXdpe, FpgaApiMb3V03);
             // The handshake must follow the bytecode load and come before the interface setup. It
-            // throws if the MicroBlaze does not answer, and in that case the power-down below is
-            // skipped.
+            // throws if the MicroBlaze does not answer, and the power-down below still runs.
             AlgoXdpe1X2XxData.HandshakeWithMbCodeAtStartup();
             Xdpe1X2XxParameters.AlgoI2CDesignXdpe.SetupInterface();
 
@@ -59,7 +59,9 @@ namespace AlgoInfXDPE1x2xx {
             }
             #endregion
 
-            PowerDown.Run();
+            } finally {
+                PowerDown.Run();
+            }
 
             return result;
         }

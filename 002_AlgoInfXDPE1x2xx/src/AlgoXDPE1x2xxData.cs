@@ -141,9 +141,9 @@ namespace AlgoInfXDPE1x2xx {
 
         /// <summary>
         /// The first range's stream is parsed as ASCII hex, two characters per byte, with CR LF
-        /// ending each record. For example, "1A" becomes 0x1A. Each record holds at most 32 bytes,
-        /// and an odd stream length reads past the end of the array. The logging at the end assumes
-        /// at least three records were found.
+        /// ending each record. For example, "1A" becomes 0x1A. The record buffer grows past 32 bytes
+        /// when a record needs it, and a last odd character is left out. The logging at the end
+        /// shows the first three records found.
         /// </summary>
         public void GetDataBuffers(ref List<byte[]> islDataBytes, IList<MemoryRange> memoryRanges) {
             foreach (var item in memoryRanges) {
@@ -170,7 +170,7 @@ namespace AlgoInfXDPE1x2xx {
                 var byteBuffer = new byte[32];
                 var byteCount = 0;
 
-                for (var index = 0; index < bArray.Length; index += 2) {
+                for (var index = 0; index + 1 < bArray.Length; index += 2) {
                     var leftValue = bArray[index];
                     var rightValue = bArray[index + 1];
                     if (leftValue == 0x0D && rightValue == 0x0A) {
@@ -180,15 +180,16 @@ namespace AlgoInfXDPE1x2xx {
                         }
                         byteCount = 0;
                     } else {
+                        if (byteCount == byteBuffer.Length) Array.Resize(ref byteBuffer, byteCount * 2);
                         byteBuffer[byteCount] = (byte)(TranslateByte(leftValue) << 4);
                         byteBuffer[byteCount] += TranslateByte(rightValue);
                         byteCount++;
                     }
                 }
             }
-            WriteBufferToLogFile("0: ", islDataBytes[0]);
-            WriteBufferToLogFile("1: ", islDataBytes[1]);
-            WriteBufferToLogFile("2: ", islDataBytes[2]);
+            if (islDataBytes.Count > 0) WriteBufferToLogFile("0: ", islDataBytes[0]);
+            if (islDataBytes.Count > 1) WriteBufferToLogFile("1: ", islDataBytes[1]);
+            if (islDataBytes.Count > 2) WriteBufferToLogFile("2: ", islDataBytes[2]);
         }
 
         public string CalculateChecksum(ref List<ushort[]> pic16FDataBytes, bool hasTwoConfigRegisters) {
