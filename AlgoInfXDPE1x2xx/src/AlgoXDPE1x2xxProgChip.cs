@@ -136,13 +136,13 @@ namespace AlgoInfXDPE1x2xx
                     burstLen=dataLength * 2;
 
                     // Program the scratchpad address into RPTR
-                    _params.AlgoI2CDesignXdpe.WriteBytes((uint)XDPE1x2xxRegisters.RPTR, _params.SCPADAddr, 0x04);
+                    _params.AlgoI2CDesignXdpe.WriteBytes(XDPE1x2xxRegisters.RPTR, _params.SCPADAddr, 0x04);
                     // Perform the burst write of the section data.
                     for (j = 0; j < dataLength; j += 4)
                     {
                         // Words are little-endian. Bytes 11 22 33 44 are sent as 0x44332211.
                         uint d = (uint)((data[j + 3] << 24) | (data[j + 2] << 16) | (data[j + 1] << 8) | data[j]);
-                        _params.AlgoI2CDesignXdpe.WriteBytes((uint)XDPE1x2xxRegisters.MFR_REG_WRITE, d, 0x04);
+                        _params.AlgoI2CDesignXdpe.WriteBytes(XDPE1x2xxRegisters.MFR_REG_WRITE, d, 0x04);
                     }
                     // crcValue is not a CRC. It counts the image bytes consumed so far, and at the
                     // end it must point at the trailer.
@@ -156,28 +156,28 @@ namespace AlgoInfXDPE1x2xx
                     _params.AlgoI2CDesignXdpe.SendByte(0x03);
 
                     // Mention the MFR_FW_CMD_DATA and MFR_FW_CMD register value as blocklength and CMD_OTP_CONFIG_STORE respectively.
-                    _params.AlgoI2CDesignXdpe.WriteBytes((uint)XDPE1x2xxRegisters.MFR_FW_CMD_DATA, dataLength, 0x04);
-                    _params.AlgoI2CDesignXdpe.WriteBytes((uint)XDPE1x2xxRegisters.MFR_FW_CMD, (uint)XDPE1x2xxRegisters.CMD_OTP_CONFIG_STORE, 0x01);
+                    _params.AlgoI2CDesignXdpe.WriteBytes(XDPE1x2xxRegisters.MFR_FW_CMD_DATA, dataLength, 0x04);
+                    _params.AlgoI2CDesignXdpe.WriteBytes(XDPE1x2xxRegisters.MFR_FW_CMD, XDPE1x2xxRegisters.CMD_OTP_CONFIG_STORE, 0x01);
 
                     _params.AlgoI2CDesignXdpe.WriteBytes(0x00, 0x00, 0x01);
                     _params.AlgoI2CDesignXdpe.DelayMs(burstLen);
                     // Bit 0 of STATUS_CML is treated as a failed store, and it aborts on the first
                     // faulty section. The header code in the message shows which section failed.
-                    Status = _params.AlgoI2CDesignXdpe.ReadBytes((uint)XDPE1x2xxRegisters.STATUS_CML_REG, 0x01);
+                    Status = _params.AlgoI2CDesignXdpe.ReadBytes(XDPE1x2xxRegisters.STATUS_CML_REG, 0x01);
                     if ((Status & 0x01) != 0x00)
                         throw new ViperExceptions.ViperException(ErrorCodes.VuDut, String.Format(" Check Errors failed, headcode 0x{0:X2}, resultvalue 0x{1:X2}", _header, Status));
                 }
                 // send reset command.
-                _params.AlgoI2CDesignXdpe.WriteBytes((uint)XDPE1x2xxRegisters.MFR_FW_CMD, (uint)XDPE1x2xxRegisters.CMD_FW_RESET, 0x01);
+                _params.AlgoI2CDesignXdpe.WriteBytes(XDPE1x2xxRegisters.MFR_FW_CMD, XDPE1x2xxRegisters.CMD_FW_RESET, 0x01);
                 _params.AlgoI2CDesignXdpe.DelayMs(500);
 
                 // Send get_crc command
-                _params.AlgoI2CDesignXdpe.WriteBytes((uint)XDPE1x2xxRegisters.MFR_FW_CMD_DATA, 0x00, 0x04);
-                _params.AlgoI2CDesignXdpe.WriteBytes((uint)XDPE1x2xxRegisters.MFR_FW_CMD, (uint)XDPE1x2xxRegisters.CMD_GET_CRC, 0x01);
+                _params.AlgoI2CDesignXdpe.WriteBytes(XDPE1x2xxRegisters.MFR_FW_CMD_DATA, 0x00, 0x04);
+                _params.AlgoI2CDesignXdpe.WriteBytes(XDPE1x2xxRegisters.MFR_FW_CMD, XDPE1x2xxRegisters.CMD_GET_CRC, 0x01);
                 _params.AlgoI2CDesignXdpe.DelayMs(20);
 
                 // reading the result of command get_crc.
-                crcTemp = _params.AlgoI2CDesignXdpe.ReadBytes((uint)XDPE1x2xxRegisters.MFR_FW_CMD_DATA, 0x04);
+                crcTemp = _params.AlgoI2CDesignXdpe.ReadBytes(XDPE1x2xxRegisters.MFR_FW_CMD_DATA, 0x04);
 
                 // This fails if parsing stopped early at a zero length, or if the block lengths
                 // overran the trailer. In either case the trailer would be read from the wrong
@@ -207,14 +207,14 @@ namespace AlgoInfXDPE1x2xx
             public void BeginRange(IMemoryRegion region, long startSliceIndex)
             {
                 // Invalidate all existing  data before Write
-                _params.AlgoI2CDesignXdpe.WriteBytes((uint)XDPE1x2xxRegisters.MFR_FW_CMD_DATA, 0xFEFE, 0x04);
-                _params.AlgoI2CDesignXdpe.WriteBytes((uint)XDPE1x2xxRegisters.MFR_FW_CMD, (uint)XDPE1x2xxRegisters.CMD_OTP_SECTION_INVALIDATE, 0x01);
+                _params.AlgoI2CDesignXdpe.WriteBytes(XDPE1x2xxRegisters.MFR_FW_CMD_DATA, 0xFEFE, 0x04);
+                _params.AlgoI2CDesignXdpe.WriteBytes(XDPE1x2xxRegisters.MFR_FW_CMD, XDPE1x2xxRegisters.CMD_OTP_SECTION_INVALIDATE, 0x01);
                 _params.AlgoI2CDesignXdpe.DelayMs(150);
-                _params.AlgoI2CDesignXdpe.WriteBytes((uint)XDPE1x2xxRegisters.MFR_FW_CMD_DATA, 0x00, 0x04);
-                _params.AlgoI2CDesignXdpe.WriteBytes((uint)XDPE1x2xxRegisters.MFR_FW_CMD, (uint)XDPE1x2xxRegisters.CMD_GET_CRC, 0x01);
+                _params.AlgoI2CDesignXdpe.WriteBytes(XDPE1x2xxRegisters.MFR_FW_CMD_DATA, 0x00, 0x04);
+                _params.AlgoI2CDesignXdpe.WriteBytes(XDPE1x2xxRegisters.MFR_FW_CMD, XDPE1x2xxRegisters.CMD_GET_CRC, 0x01);
                 _params.AlgoI2CDesignXdpe.DelayMs(20);
                 // reading the result of command get_crc.
-                uint crcValue = _params.AlgoI2CDesignXdpe.ReadBytes((uint)XDPE1x2xxRegisters.MFR_FW_CMD_DATA, 0x04);
+                uint crcValue = _params.AlgoI2CDesignXdpe.ReadBytes(XDPE1x2xxRegisters.MFR_FW_CMD_DATA, 0x04);
 
                 if (crcValue != 0)
                 {
@@ -293,16 +293,16 @@ namespace AlgoInfXDPE1x2xx
                 int dumpIndex = 0;
 
                 // Write address of the RPTR register.
-                _params.AlgoI2CDesignXdpe.WriteBytes((uint)XDPE1x2xxRegisters.RPTR, 0x10020000, 0x04);
+                _params.AlgoI2CDesignXdpe.WriteBytes(XDPE1x2xxRegisters.RPTR, 0x10020000, 0x04);
 
                 // i is the offset from the start of the section area. RPTR is re-pointed after
                 // every section, so sections that are skipped are still stepped over.
                 for (uint i = 0; i < 0x8000; ) 
                 {
-                    uint sectionLocation = _params.AlgoI2CDesignXdpe.ReadBytes((uint)XDPE1x2xxRegisters.MFR_REG_READ, 0x04);
+                    uint sectionLocation = _params.AlgoI2CDesignXdpe.ReadBytes(XDPE1x2xxRegisters.MFR_REG_READ, 0x04);
                     // Only the low 16 bits hold the length, which matches the two length bytes in
                     // the image header.
-                    uint blockLength = _params.AlgoI2CDesignXdpe.ReadBytes((uint)XDPE1x2xxRegisters.MFR_REG_READ, 0x04) & 0xFFFF;
+                    uint blockLength = _params.AlgoI2CDesignXdpe.ReadBytes(XDPE1x2xxRegisters.MFR_REG_READ, 0x04) & 0xFFFF;
 
                     if (blockLength == 0)
                         break;
@@ -327,7 +327,7 @@ namespace AlgoInfXDPE1x2xx
                         // Read the data section.
                         for (var j = 0x08; j < blockLength && j < slice.Length - sizeof(int); j += 0x04)
                         {
-                            uint temp = _params.AlgoI2CDesignXdpe.ReadBytes((uint)XDPE1x2xxRegisters.MFR_REG_READ, 0x04);
+                            uint temp = _params.AlgoI2CDesignXdpe.ReadBytes(XDPE1x2xxRegisters.MFR_REG_READ, 0x04);
                             dump[dumpIndex++] = (byte)(temp & 0xFF);
                             dump[dumpIndex++] = (byte)((temp >> 8) & 0xFF);
                             dump[dumpIndex++] = (byte)((temp >> 16) & 0xFF);
@@ -337,7 +337,7 @@ namespace AlgoInfXDPE1x2xx
 
                     i += blockLength;
                     // Write the address of the RPTR.
-                    _params.AlgoI2CDesignXdpe.WriteBytes((uint)XDPE1x2xxRegisters.RPTR, (uint)(0x10020000 + i), 0x04);
+                    _params.AlgoI2CDesignXdpe.WriteBytes(XDPE1x2xxRegisters.RPTR, (uint)(0x10020000 + i), 0x04);
                 }
 
                 // Compare the slice data with the data read from the DUT.
@@ -423,12 +423,12 @@ namespace AlgoInfXDPE1x2xx
             // Read back the section headers and data from the device
             public void Read(IMultiSlice dataSlice)
             {
-                _params.AlgoI2CDesignXdpe.WriteBytes((uint)XDPE1x2xxRegisters.RPTR, 0x10020000, 0x04);
+                _params.AlgoI2CDesignXdpe.WriteBytes(XDPE1x2xxRegisters.RPTR, 0x10020000, 0x04);
                 int temp = 0;
                 for (uint i = 0; i < 0x8000;)
                 {
-                    uint sectionLocation = _params.AlgoI2CDesignXdpe.ReadBytes((uint)XDPE1x2xxRegisters.MFR_REG_READ, 0x04);
-                    uint blockLength = _params.AlgoI2CDesignXdpe.ReadBytes((uint)XDPE1x2xxRegisters.MFR_REG_READ, 0x04) & 0xFFFF;
+                    uint sectionLocation = _params.AlgoI2CDesignXdpe.ReadBytes(XDPE1x2xxRegisters.MFR_REG_READ, 0x04);
+                    uint blockLength = _params.AlgoI2CDesignXdpe.ReadBytes(XDPE1x2xxRegisters.MFR_REG_READ, 0x04) & 0xFFFF;
                     if (blockLength == 0)
                         break;
                     if (Enum.IsDefined(typeof(ConfigSections), (int)(sectionLocation & 0xFF)))
@@ -446,7 +446,7 @@ namespace AlgoInfXDPE1x2xx
                         // slice can hold would overflow dataSlice.Data.
                         for (var j = 0x08; j < blockLength && j < dataSlice.Length - sizeof(int); j += 0x04)
                         {
-                            uint t = _params.AlgoI2CDesignXdpe.ReadBytes((uint)XDPE1x2xxRegisters.MFR_REG_READ, 0x04);
+                            uint t = _params.AlgoI2CDesignXdpe.ReadBytes(XDPE1x2xxRegisters.MFR_REG_READ, 0x04);
                             dataSlice.Data[temp++] = (byte)(t & 0xFF);
                             dataSlice.Data[temp++] = (byte)((t >> 8) & 0xFF);
                             dataSlice.Data[temp++] = (byte)((t >> 16) & 0xFF);
@@ -456,7 +456,7 @@ namespace AlgoInfXDPE1x2xx
                     i += blockLength;
                     // RPTR is moved to the next section by the stored length, even when the
                     // section was not copied.
-                    _params.AlgoI2CDesignXdpe.WriteBytes((uint)XDPE1x2xxRegisters.RPTR, (uint)(0x10020000 + i), 0x04);
+                    _params.AlgoI2CDesignXdpe.WriteBytes(XDPE1x2xxRegisters.RPTR, (uint)(0x10020000 + i), 0x04);
                 }
 
             }
