@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using AlgoBase;
 using AlgoFoundation;
+using AlgoI2cDesignInfXDPE;
 using AlgoInfXDPE1x2xx;
 using AlgoPhy;
 using DataIO.LumenX.Utilities;
@@ -24,8 +25,8 @@ namespace AlgoInfXDPE1x2xx {
         /// <summary>Daio logger.</summary>
         protected static readonly DAIOLogger Logger = DAIOLogManager.GetCurrentClassLogger();
 
-        private const uint MB_DEVICE_CODE = 0x120055AA;
-        private const uint MB_MFW_ACK = 0x6700AA55;
+        private const uint MB_DEVICE_CODE = AlgoI2cDesignXDPE.MbRegister.HS_CODE1;
+        private const uint MB_MFW_ACK = AlgoI2cDesignXDPE.MbRegister.HS_CODE2;
 
         /// <summary>Reference to the main algo class.</summary>
         public AlgoXDPE1x2xx Ref;
@@ -46,10 +47,10 @@ namespace AlgoInfXDPE1x2xx {
 
         public void HandshakeWithMbCodeAtStartup() {
             // The result of this first read is always overwritten by the polling loop below.
-            uint mbData = _api.MBReadMemory(20, false);
+            uint mbData = _api.MBReadMemory(AlgoI2cDesignXDPE.MbRegister.MB_DATA, false);
             // Polls at most 10 times, with no delay between reads, waiting for the device code.
             for (int k = 0; k < 10; k++) {
-                mbData = _api.MBReadMemory(0, false);
+                mbData = _api.MBReadMemory(AlgoI2cDesignXDPE.MbRegister.MB_STATUS_WORD, false);
                 if (mbData == MB_DEVICE_CODE) {
                     break;
                 }
@@ -59,9 +60,9 @@ namespace AlgoInfXDPE1x2xx {
             }
 
             /* If the response is good then pass MFW_ACK to the MicroBlaze. */
-            _api.MBWriteMemory(15, (0x4), false);
+            _api.MBWriteMemory(15, AlgoI2cDesignXDPE.MbRegister.MB_COMMAND_WORD, false);
             for (int k = 0; k < 10; k++) {
-                mbData = _api.MBReadMemory(0, false);
+                mbData = _api.MBReadMemory(AlgoI2cDesignXDPE.MbRegister.MB_STATUS_WORD, false);
                 if (mbData == MB_MFW_ACK) {
                     break;
                 }

@@ -46,20 +46,20 @@ namespace AlgoInfXDPE1x2xx {
             // Writes the partition index into the top byte of the command data register (0xFD),
             // then issues command 0x10 (OTP partition size remaining) to register 0xFE. The result
             // is read back from 0xFD after a 1 ms wait.
-            _params.AlgoI2CDesignXdpe.WriteBytes(0xFD, 0x00000000, 4);
-            _params.AlgoI2CDesignXdpe.WriteBytes(0xFE, 0x10, 1);
+            _params.AlgoI2CDesignXdpe.WriteBytes(XDPE1x2xxRegisters.MFR_FW_CMD_DATA, 0x00000000, 4);
+            _params.AlgoI2CDesignXdpe.WriteBytes(XDPE1x2xxRegisters.MFR_FW_CMD, XDPE1x2xxRegisters.CMD_OTP_PARTITION_SIZE_REMAINING, 1);
             Thread.Sleep(1);
-            var maxPartSize = _params.AlgoI2CDesignXdpe.ReadBytes(0xFD, 4);
+            var maxPartSize = _params.AlgoI2CDesignXdpe.ReadBytes(XDPE1x2xxRegisters.MFR_FW_CMD_DATA, 4);
             Logger.Info($"DUT{_params.DutId} - Partition0 size: 0x{maxPartSize:X8}");
-            _params.AlgoI2CDesignXdpe.WriteBytes(0xFD, 0x01000000, 4);
-            _params.AlgoI2CDesignXdpe.WriteBytes(0xFE, 0x10, 1);
+            _params.AlgoI2CDesignXdpe.WriteBytes(XDPE1x2xxRegisters.MFR_FW_CMD_DATA, 0x01000000, 4);
+            _params.AlgoI2CDesignXdpe.WriteBytes(XDPE1x2xxRegisters.MFR_FW_CMD, XDPE1x2xxRegisters.CMD_OTP_PARTITION_SIZE_REMAINING, 1);
             Thread.Sleep(1);
-            maxPartSize = _params.AlgoI2CDesignXdpe.ReadBytes(0xFD, 4);
+            maxPartSize = _params.AlgoI2CDesignXdpe.ReadBytes(XDPE1x2xxRegisters.MFR_FW_CMD_DATA, 4);
             Logger.Info($"DUT{_params.DutId} - Partition1 size: 0x{maxPartSize:X8}");
-            _params.AlgoI2CDesignXdpe.WriteBytes(0xFD, 0x02000000, 4);
-            _params.AlgoI2CDesignXdpe.WriteBytes(0xFE, 0x10, 1);
+            _params.AlgoI2CDesignXdpe.WriteBytes(XDPE1x2xxRegisters.MFR_FW_CMD_DATA, 0x02000000, 4);
+            _params.AlgoI2CDesignXdpe.WriteBytes(XDPE1x2xxRegisters.MFR_FW_CMD, XDPE1x2xxRegisters.CMD_OTP_PARTITION_SIZE_REMAINING, 1);
             Thread.Sleep(1);
-            maxPartSize = _params.AlgoI2CDesignXdpe.ReadBytes(0xFD, 4);
+            maxPartSize = _params.AlgoI2CDesignXdpe.ReadBytes(XDPE1x2xxRegisters.MFR_FW_CMD_DATA, 4);
             Logger.Info($"DUT{_params.DutId} - Partition2 size: 0x{maxPartSize:X8}");
         }
 
