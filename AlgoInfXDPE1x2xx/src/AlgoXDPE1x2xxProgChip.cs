@@ -69,23 +69,20 @@ namespace AlgoInfXDPE1x2xx
             {
                 Logger.Info("DUT{0}  Length:0x{1:X}, NumOfSlice:0x{2:X}, SliceOffset:{3:X} ", _params.DutId, slice.Length, slice.NumberOfSlices, slice.SliceOffset);
                 uint burstLen;
-                uint crcValue = 0x00;
+                uint consumedLength = 0x00;
                 uint fwDataCrc = 0x00;
                 uint blockLength;
-                uint crcTemp;
+                uint readBackCrc;
                 uint i = 0;
-                uint Status = 0;
+                uint status = 0;
                 // The last 4 bytes of the slice are the expected CRC, so parsing stops before
                 // them.
                 while (i  <  slice.Length - sizeof(int))
                 {
                     uint dataLength;
                     uint j;
-                    uint crc32 = 0x00;
-                    byte _header = slice.Data[i];
-                    byte _type = slice.Data[i + 1];
-                    byte _type1 = slice.Data[i + 2];
-                    byte _type2 = slice.Data[i + 3];
+                    uint mergedLength = 0x00;
+                    byte header = slice.Data[i];
                     // The block length is little-endian in header bytes 4 and 5. For example, 0x34
                     // 0x12 gives 0x1234. Because the header is copied and counted with the data, i
                     // always lands on the next header.
@@ -98,31 +95,27 @@ namespace AlgoInfXDPE1x2xx
                     if (blockLength == 0)
                         break;                  
                     // Append continuous partial section blocks into one buffer
-                    if (_header == (byte)ConfigSections.PARTIAL_CONFIG_SECTION || _header == (byte)ConfigSections.PARTIAL_PMBUS_SECTION
-                            || _header == (byte)ConfigSections.PARTIAL_SVIx_SECTION)
+                    if (header == (byte)ConfigSections.PARTIAL_CONFIG_SECTION || header == (byte)ConfigSections.PARTIAL_PMBUS_SECTION
+                            || header == (byte)ConfigSections.PARTIAL_SVIx_SECTION)
                     {
                         Array.Copy(slice.Data, i, data, 0, blockLength);
                         i += blockLength;
-                        // Despite its name, crc32 is the number of bytes merged so far. It is also
-                        // the offset where the next block is copied.
-                        crc32 += blockLength;
+                        // mergedLength is the offset where the next block is copied.
+                        mergedLength += blockLength;
                         uint t = i;
                         while (t < slice.Length - sizeof(int))
                         {
                             byte nextHeader = slice.Data[t];
-                            _type = slice.Data[t + 1];
-                            _type1 = slice.Data[t + 2];
-                            _type2 = slice.Data[t + 3];
                             blockLength = (uint)((slice.Data[t + 5] << 8) | (slice.Data[t + 4]));
                             if (blockLength == 0 || !(nextHeader== (byte)ConfigSections.PARTIAL_CONFIG_SECTION
                                     || nextHeader== (byte)ConfigSections.PARTIAL_PMBUS_SECTION ||nextHeader == (byte)ConfigSections.PARTIAL_SVIx_SECTION))
                                 break;
-                            Array.Copy(slice.Data, t, data, crc32, blockLength);
+                            Array.Copy(slice.Data, t, data, mergedLength, blockLength);
                             i += blockLength;
-                            crc32 += blockLength;
+                            mergedLength += blockLength;
                             t += blockLength;
                         }
-                        dataLength = crc32;
+                        dataLength = mergedLength;
                     }
                     else
                     {
@@ -144,9 +137,8 @@ namespace AlgoInfXDPE1x2xx
                         uint d = (uint)((data[j + 3] << 24) | (data[j + 2] << 16) | (data[j + 1] << 8) | data[j]);
                         _params.AlgoI2CDesignXdpe.WriteBytes(XDPE1x2xxRegisters.MFR_REG_WRITE, d, 0x04);
                     }
-                    // crcValue is not a CRC. It counts the image bytes consumed so far, and at the
-                    // end it must point at the trailer.
-                    crcValue = crcValue + dataLength;
+                    // At the end, consumedLength must point at the trailer.
+                    consumedLength = consumedLength + dataLength;
 
                     // This write and send-byte sequence runs before every store command. The order
                     // of the steps is kept as is.
@@ -163,9 +155,9 @@ namespace AlgoInfXDPE1x2xx
                     _params.AlgoI2CDesignXdpe.DelayMs(burstLen);
                     // Bit 0 of STATUS_CML is treated as a failed store, and it aborts on the first
                     // faulty section. The header code in the message shows which section failed.
-                    Status = _params.AlgoI2CDesignXdpe.ReadBytes(XDPE1x2xxRegisters.STATUS_CML_REG, 0x01);
-                    if ((Status & 0x01) != 0x00)
-                        throw new ViperExceptions.ViperException(ErrorCodes.VuDut, String.Format(" Check Errors failed, headcode 0x{0:X2}, resultvalue 0x{1:X2}", _header, Status));
+                    status = _params.AlgoI2CDesignXdpe.ReadBytes(XDPE1x2xxRegisters.STATUS_CML_REG, 0x01);
+                    if ((status & 0x01) != 0x00)
+                        throw new ViperExceptions.ViperException(ErrorCodes.VuDut, String.Format(" Check Errors failed, headcode 0x{0:X2}, resultvalue 0x{1:X2}", header, status));
                 }
                 // send reset command.
                 _params.AlgoI2CDesignXdpe.WriteBytes(XDPE1x2xxRegisters.MFR_FW_CMD, XDPE1x2xxRegisters.CMD_FW_RESET, 0x01);
@@ -177,21 +169,21 @@ namespace AlgoInfXDPE1x2xx
                 _params.AlgoI2CDesignXdpe.DelayMs(20);
 
                 // reading the result of command get_crc.
-                crcTemp = _params.AlgoI2CDesignXdpe.ReadBytes(XDPE1x2xxRegisters.MFR_FW_CMD_DATA, 0x04);
+                readBackCrc = _params.AlgoI2CDesignXdpe.ReadBytes(XDPE1x2xxRegisters.MFR_FW_CMD_DATA, 0x04);
 
                 // This fails if parsing stopped early at a zero length, or if the block lengths
                 // overran the trailer. In either case the trailer would be read from the wrong
                 // place.
-                if (crcValue != (slice.Length - sizeof(int)))
+                if (consumedLength != (slice.Length - sizeof(int)))
                 {
-                    throw new ViperExceptions.ViperException(ErrorCodes.VuDut, String.Format("crc locate is not correct:  cal: 0x{0:X8}, exp: 0x{1:X8}", crcValue, slice.Data.Length-4));
+                    throw new ViperExceptions.ViperException(ErrorCodes.VuDut, String.Format("crc locate is not correct:  cal: 0x{0:X8}, exp: 0x{1:X8}", consumedLength, slice.Data.Length-4));
                 }     
                 // End CRC, Extract CRC from resultant bitstream
-                fwDataCrc = (uint)((slice.Data[crcValue + 3] << 24) | (slice.Data[crcValue + 2] << 16) | (slice.Data[crcValue + 1] << 8) | slice.Data[crcValue]);
+                fwDataCrc = (uint)((slice.Data[consumedLength + 3] << 24) | (slice.Data[consumedLength + 2] << 16) | (slice.Data[consumedLength + 1] << 8) | slice.Data[consumedLength]);
 
-                if (crcTemp != fwDataCrc)
+                if (readBackCrc != fwDataCrc)
                 {
-                    throw new ViperExceptions.ViperException(ErrorCodes.VuDut, String.Format("Check CRC failed,CRC in Mic file:  0x{0:X8}, read back: 0x{1:X8}", fwDataCrc, crcTemp));
+                    throw new ViperExceptions.ViperException(ErrorCodes.VuDut, String.Format("Check CRC failed,CRC in Mic file:  0x{0:X8}, read back: 0x{1:X8}", fwDataCrc, readBackCrc));
                 }
             }
 
