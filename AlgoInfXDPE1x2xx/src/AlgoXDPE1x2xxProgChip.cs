@@ -291,7 +291,7 @@ namespace AlgoInfXDPE1x2xx
                 // every section, so sections that are skipped are still stepped over.
                 for (uint i = 0; i < 0x8000; ) 
                 {
-                    uint sectionLocation = _params.AlgoI2CDesignXdpe.ReadBytes(XDPE1x2xxRegisters.MFR_REG_READ, 0x04);
+                    uint sectionHeader = _params.AlgoI2CDesignXdpe.ReadBytes(XDPE1x2xxRegisters.MFR_REG_READ, 0x04);
                     // Only the low 16 bits hold the length, which matches the two length bytes in
                     // the image header.
                     uint blockLength = _params.AlgoI2CDesignXdpe.ReadBytes(XDPE1x2xxRegisters.MFR_REG_READ, 0x04) & 0xFFFF;
@@ -301,13 +301,13 @@ namespace AlgoInfXDPE1x2xx
 
                     // Only known section codes are copied into the dump. Any other section is
                     // skipped, so it leaves a gap that the comparison will not line up with.
-                    if (Enum.IsDefined(typeof(ConfigSections), (int)(sectionLocation & 0xFF)))
+                    if (Enum.IsDefined(typeof(ConfigSections), (int)(sectionHeader & 0xFF)))
                     {
                         // Read the header section to compare with the bin file 
-                        dump[dumpIndex++] = (byte)(sectionLocation & 0xFF);
-                        dump[dumpIndex++] = (byte)((sectionLocation >> 8) & 0xFF);
-                        dump[dumpIndex++] = (byte)((sectionLocation >> 16) & 0xFF);
-                        dump[dumpIndex++] = (byte)((sectionLocation >> 24) & 0xFF);
+                        dump[dumpIndex++] = (byte)(sectionHeader & 0xFF);
+                        dump[dumpIndex++] = (byte)((sectionHeader >> 8) & 0xFF);
+                        dump[dumpIndex++] = (byte)((sectionHeader >> 16) & 0xFF);
+                        dump[dumpIndex++] = (byte)((sectionHeader >> 24) & 0xFF);
 
                         dump[dumpIndex++] = (byte)(blockLength & 0xFF);
                         dump[dumpIndex++] = (byte)((blockLength >> 8) & 0xFF);
@@ -419,16 +419,16 @@ namespace AlgoInfXDPE1x2xx
                 int temp = 0;
                 for (uint i = 0; i < 0x8000;)
                 {
-                    uint sectionLocation = _params.AlgoI2CDesignXdpe.ReadBytes(XDPE1x2xxRegisters.MFR_REG_READ, 0x04);
+                    uint sectionHeader = _params.AlgoI2CDesignXdpe.ReadBytes(XDPE1x2xxRegisters.MFR_REG_READ, 0x04);
                     uint blockLength = _params.AlgoI2CDesignXdpe.ReadBytes(XDPE1x2xxRegisters.MFR_REG_READ, 0x04) & 0xFFFF;
                     if (blockLength == 0)
                         break;
-                    if (Enum.IsDefined(typeof(ConfigSections), (int)(sectionLocation & 0xFF)))
+                    if (Enum.IsDefined(typeof(ConfigSections), (int)(sectionHeader & 0xFF)))
                     {
-                        dataSlice.Data[temp++] = (byte)(sectionLocation & 0xFF);
-                        dataSlice.Data[temp++] = (byte)((sectionLocation >> 8) & 0xFF);
-                        dataSlice.Data[temp++] = (byte)((sectionLocation >> 16) & 0xFF);
-                        dataSlice.Data[temp++] = (byte)((sectionLocation >> 24) & 0xFF);
+                        dataSlice.Data[temp++] = (byte)(sectionHeader & 0xFF);
+                        dataSlice.Data[temp++] = (byte)((sectionHeader >> 8) & 0xFF);
+                        dataSlice.Data[temp++] = (byte)((sectionHeader >> 16) & 0xFF);
+                        dataSlice.Data[temp++] = (byte)((sectionHeader >> 24) & 0xFF);
                         dataSlice.Data[temp++] = (byte)(blockLength & 0xFF);
                         dataSlice.Data[temp++] = (byte)((blockLength >> 8) & 0xFF);
                         dataSlice.Data[temp++] = (byte)(blockLength & 0xFF);
@@ -506,7 +506,7 @@ namespace AlgoInfXDPE1x2xx
         [Serializable]
         public class AlgoXDPE1x2xxBlankCheckMemory : IRepeatDataV3
         {
-            private AlgoXDPE1x2xxParameters _parms;
+            private AlgoXDPE1x2xxParameters _params;
             private VhdlMB3_V03Api _api;
             private bool _enabled;
             private readonly byte[] _buffer;
@@ -514,7 +514,7 @@ namespace AlgoInfXDPE1x2xx
 
             public AlgoXDPE1x2xxBlankCheckMemory(VhdlMB3_V03Api api, AlgoXDPE1x2xxParameters parameters)
             {
-                _parms = parameters;
+                _params = parameters;
                 _api = api;
                 _enabled = true;
                 _buffer = new byte[1];
