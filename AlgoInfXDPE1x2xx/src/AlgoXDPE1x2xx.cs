@@ -48,7 +48,7 @@ namespace AlgoInfXDPE1x2xx {
 
             #endregion
 
-            # region id check
+            #region id check
             Xdpe1X2XxParameters.AlgoI2CDesignXdpe.ReadId(out var deviceId, XDPE1x2xxRegisters.IC_DEVICE_ID);
             // Only the low 16 bits of the ID register are compared with the expected ID.
             if ((deviceId & 0xFFFF) != Xdpe1X2XxParameters.DeviceId)

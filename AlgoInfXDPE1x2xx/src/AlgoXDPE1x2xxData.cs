@@ -146,7 +146,7 @@ namespace AlgoInfXDPE1x2xx {
         /// when a record needs it, and a last odd character is left out. The logging at the end
         /// shows the first three records found.
         /// </summary>
-        public void GetDataBuffers(ref List<byte[]> islDataBytes, IList<MemoryRange> memoryRanges) {
+        public void GetDataBuffers(ref List<byte[]> dataRecords, IList<MemoryRange> memoryRanges) {
             foreach (var item in memoryRanges) {
                 Logger.Info($"Range: Region:{item.MemoryRegionIndex}, StartAddress:0x{item.StartByteOffset:X}, Length:0x{item.ByteLength:X} ");
                 Logger.Info($"UserDataStream: Length:0x{item.UserDataStream.Length:X} ");
@@ -176,8 +176,8 @@ namespace AlgoInfXDPE1x2xx {
                     var rightValue = bArray[index + 1];
                     if (leftValue == 0x0D && rightValue == 0x0A) {
                         if (byteCount != 0) {
-                            islDataBytes.Add(new byte[byteCount]);
-                            Array.Copy(byteBuffer, 0, islDataBytes[islDataBytes.Count - 1], 0, byteCount);
+                            dataRecords.Add(new byte[byteCount]);
+                            Array.Copy(byteBuffer, 0, dataRecords[dataRecords.Count - 1], 0, byteCount);
                         }
                         byteCount = 0;
                     } else {
@@ -188,21 +188,21 @@ namespace AlgoInfXDPE1x2xx {
                     }
                 }
             }
-            if (islDataBytes.Count > 0) WriteBufferToLogFile("0: ", islDataBytes[0]);
-            if (islDataBytes.Count > 1) WriteBufferToLogFile("1: ", islDataBytes[1]);
-            if (islDataBytes.Count > 2) WriteBufferToLogFile("2: ", islDataBytes[2]);
+            if (dataRecords.Count > 0) WriteBufferToLogFile("0: ", dataRecords[0]);
+            if (dataRecords.Count > 1) WriteBufferToLogFile("1: ", dataRecords[1]);
+            if (dataRecords.Count > 2) WriteBufferToLogFile("2: ", dataRecords[2]);
         }
 
-        public string CalculateChecksum(ref List<ushort[]> pic16FDataBytes, bool hasTwoConfigRegisters) {
+        public string CalculateChecksum(ref List<ushort[]> dataWords, bool hasTwoConfigRegisters) {
             var checkSumOverall = 0;
             var checkSumWord1 = 0;
             for (var i = 0; i < 1024; i++) {
-                checkSumWord1 += (pic16FDataBytes[0][i] & 0x3FFF);
+                checkSumWord1 += (dataWords[0][i] & 0x3FFF);
             }
 
             var checkSumWord2 = 0;
             for (var i = 0; i < 4; i++) {
-                checkSumWord2 += (pic16FDataBytes[1][i] & 0xF);
+                checkSumWord2 += (dataWords[1][i] & 0xF);
 
                 if (i < 3) checkSumWord2 <<= 4;
             }
