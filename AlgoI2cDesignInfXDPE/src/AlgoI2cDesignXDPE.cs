@@ -75,27 +75,27 @@ namespace AlgoI2cDesignInfXDPE {
         /// is returned instead of a status.
         /// </summary>
         uint WaitCommandExecution(int timeout = 100) {
-            var index = 1u;
+            var word = 1u;
             for (var i = 0; i < timeout; i++) {
-                index = _api.MBReadMemory(MbRegister.MB_COMMAND_WORD);
-                if (index == 0) {
+                word = _api.MBReadMemory(MbRegister.MB_COMMAND_WORD);
+                if (word == 0) {
                     break;
                 }
                 Thread.Sleep(1);
             }
-            if (index != 0u)
-                return index;
+            if (word != 0u)
+                return word;
             // Once the command is taken, the status word is polled up to 1000 times until it reads
             // 0 or 1. Whatever was read last is returned, so a status still pending at the limit
             // comes back as is.
             for (var i = 0; i < 1000; i++) {
-                index = _api.MBReadMemory(MbRegister.MB_STATUS_WORD);
-                if (index == 0u ||
-                    index == 1u)
+                word = _api.MBReadMemory(MbRegister.MB_STATUS_WORD);
+                if (word == 0u ||
+                    word == 1u)
                     break;
                 Thread.Sleep(1);
             }
-            return index;
+            return word;
         }
 
         public bool SetupInterface() {
@@ -121,18 +121,18 @@ namespace AlgoI2cDesignInfXDPE {
         public uint DelayMs(uint delayms) {
             _api.MBWriteMemory(delayms, MbRegister.MB_PARAM_A);
             _api.MBWriteMemory(MbCommands.DELAY_MS, MbRegister.MB_COMMAND_WORD);
-            uint index = WaitCommandExecution();
+            uint status = WaitCommandExecution();
             // After the normal wait, the status word is polled for up to 5000 more tries until it
             // reads exactly 0. A status of 1 keeps this loop waiting, unlike in
             // WaitCommandExecution.
             for (int i = 0; i < 5000; i++) {
-                index = _api.MBReadMemory(MbRegister.MB_STATUS_WORD);
-                if (0 == index) {
+                status = _api.MBReadMemory(MbRegister.MB_STATUS_WORD);
+                if (0 == status) {
                     break;
                 }
                 Thread.Sleep(1);
             }
-            return index;
+            return status;
         }
 
         public uint WriteBytes(uint address, uint data, uint length) {
@@ -147,18 +147,17 @@ namespace AlgoI2cDesignInfXDPE {
         public uint SendByte(uint address) {
             _api.MBWriteMemory(address, MbRegister.MB_ADDRESS);
             _api.MBWriteMemory(MbCommands.SET_ADDR, MbRegister.MB_COMMAND_WORD);
-            uint index = WaitCommandExecution();
-            return index;
+            return WaitCommandExecution();
         }
 
         public bool ReadId(out uint chipValue, uint register) {
             _api.MBWriteMemory(register, MbRegister.MB_I2C_REGISTER);
             _api.MBWriteMemory(MbCommands.READ_ID, MbRegister.MB_COMMAND_WORD);
-            uint index = WaitCommandExecution();
+            uint status = WaitCommandExecution();
             // The identity value comes back in MB_DATA_TWO and is read whatever the status was.
             // The method returns true when that status is the OK status 0.
             chipValue = _api.MBReadMemory(MbRegister.MB_DATA_TWO);
-            return index == 0;
+            return status == 0;
         }
     }
 }
